@@ -9,7 +9,6 @@ using Clients.SailPlay.Models;
 using Plugin.App.Enums;
 using Plugin.App.Extensions;
 using Plugin.App.Interfaces;
-using Plugin.App.Models;
 using Plugin.App.Models.Configs;
 using Plugin.Sdk.Extensions;
 using Plugin.Sdk.Services;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using Clients.Certificates.Models;
 using Clients.General.Extensions;
-using Clients.General.Settings;
 using LazyCache;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

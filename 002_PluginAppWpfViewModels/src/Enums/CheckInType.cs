@@ -1,0 +1,11 @@
+namespace Plugin.App.Enums
+{
+    public enum CheckInType
+    {
+        Unknown,
+        Card,
+        Phone,
+        Toppen,
+        QuickCheckin
+    }
+}

@@ -1,0 +1,10 @@
+namespace Plugin.App.Enums
+{
+    public enum PromocodeStatus
+    {
+        Ok,
+        NotFound,
+        NotAvailable,
+        Error
+    }
+}

@@ -1,0 +1,9 @@
+namespace Clients.SailPlay.Models
+{
+    public class SailPlayConfig
+    {
+        public string Server { get; set; }
+        public string Token { get; set; }
+        public string StoreDepartmentId { get; set; }
+    }
+}
