@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using Clients.Certificates.Clients;
 using Clients.Certificates.Models;
 using LazyCache;
+using Newtonsoft.Json.Linq;
 using Serilog;
 using Xunit;
 
@@ -64,6 +69,42 @@ namespace Tests
 
             Assert.Equal(3000m, client.Refund("order-1").Data.BalanceAfter);
             Assert.Equal(4500m, client.GetGuestCertificates(Phone).Data.TotalAvailable);
+        }
+
+        [Fact]
+        public void HoldAskedAgainAfterALostReplyKeepsItsIdempotencyKey()
+        {
+            // A service that takes the first hold and never answers it, so the client times out.
+            Server.Dispose();
+            var keys = new List<string>();
+            using (var service = new HttpListener())
+            {
+                service.Prefixes.Add(Url + "/");
+                service.Start();
+                Task.Run(() =>
+                {
+                    for (var request = 0; request < 4; request++)
+                    {
+                        var context = service.GetContext();
+                        var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        var auth = context.Request.Url.AbsolutePath == "/auth/token";
+                        if (!auth) keys.Add((string)JObject.Parse(body)["idempotency_key"]);
+                        if (keys.Count == 1 && !auth) continue;
+
+                        var reply = Encoding.UTF8.GetBytes(auth ? "{\"access_token\":\"t\",\"expires_in\":60}" : "{\"total_held\":1}");
+                        context.Response.OutputStream.Write(reply, 0, reply.Length);
+                        context.Response.Close();
+                    }
+                });
+
+                var client = Client();
+                var ids = new[] { "1" };
+                Assert.False(client.CreateHold(ids, 1, "order-4", "1", "Hall").IsSuccessful);
+                Assert.True(client.CreateHold(ids, 1, "order-4", "1", "Hall").IsSuccessful);
+                Assert.True(client.CreateHold(ids, 1, "order-4", "1", "Hall").IsSuccessful);
+                Assert.Equal(keys[0], keys[1]);
+                Assert.NotEqual(keys[1], keys[2]);
+            }
         }
 
         [Fact]

@@ -123,6 +123,7 @@ namespace Plugin.App.Wpf.ViewModels
                     {
                         // The scan rule reads _config at each scan, so throttled config updates
                         // apply to later scans without resubscribing.
+                        _subscriptionToScan?.Dispose();
                         _subscriptionToScan = _notifyService.BarcodeScanned
                             .Where(q => !string.IsNullOrEmpty(q))
                             .Subscribe(s => OnScan(s.UseScanRule(_config)));
@@ -131,7 +132,8 @@ namespace Plugin.App.Wpf.ViewModels
                     {
                         _subscriptionToScan?.Dispose();
                     }
-                });
+                })
+                .DisposeWith(_disposables);
 
             // Each command needs a ThrownExceptions subscriber. Without one, ReactiveUI sends a
             // failed execution to RxApp.DefaultExceptionHandler, which rethrows by default.
@@ -467,8 +469,8 @@ namespace Plugin.App.Wpf.ViewModels
         }
 
         /// <summary>
-        /// This releases the config subscription, the command error handlers and the current scan
-        /// subscription. CompositeDisposable ignores repeated Dispose calls.
+        /// This releases the config and router subscriptions, the command error handlers and the
+        /// current scan subscription. CompositeDisposable ignores repeated Dispose calls.
         /// </summary>
         public void Dispose()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Text;
 using Clients.Certificates.Models;
@@ -23,6 +24,7 @@ namespace Clients.Certificates.Clients
         private readonly ILogger _logger;
         private readonly IAppCache _cache;
         private readonly string _authKey;
+        private readonly ConcurrentDictionary<string, string> _idempotencyKeys = new ConcurrentDictionary<string, string>();
 
         public CertificatesClient(
             CertificatesConfig config,
@@ -151,9 +153,11 @@ namespace Clients.Certificates.Clients
         /// </summary>
         public RestResponse<HoldResponse> CreateHold(System.Collections.Generic.IReadOnlyList<string> certificateIds, decimal amount, string orderRef, string locationId, string locationName)
         {
-            // The key is new on every call, so calling again after a failure sends a different
+            // Calling again with the same arguments after a reply was lost sends the same key, so
+            // the server can deduplicate the retry; once a reply arrives, the next call gets a new
             // key.
-            var idempotencyKey = Guid.NewGuid().ToString();
+            var operation = JsonConvert.SerializeObject(new object[] { "holds", certificateIds, amount, orderRef, locationId, locationName });
+            var idempotencyKey = _idempotencyKeys.GetOrAdd(operation, _ => Guid.NewGuid().ToString());
             return Execute<HoldResponse>(() => new RestRequest("/esp/holds", Method.Post)
                 .AddJsonBody(new HoldRequest
                 {
@@ -163,12 +167,13 @@ namespace Clients.Certificates.Clients
                     LocationName = locationName,
                     Amount = amount,
                     Items = certificateIds.Select(id => new HoldItem { CertificateId = id }).ToList()
-                }, "application/json"));
+                }, "application/json"), operation);
         }
 
         public RestResponse<CaptureResponse> Capture(string orderRef, string locationId, string locationName)
         {
-            var idempotencyKey = Guid.NewGuid().ToString();
+            var operation = JsonConvert.SerializeObject(new object[] { "captures", orderRef, locationId, locationName });
+            var idempotencyKey = _idempotencyKeys.GetOrAdd(operation, _ => Guid.NewGuid().ToString());
             return Execute<CaptureResponse>(() => new RestRequest("/esp/captures", Method.Post)
                 .AddJsonBody(new CaptureRequest
                 {
@@ -176,32 +181,34 @@ namespace Clients.Certificates.Clients
                     IdempotencyKey = idempotencyKey,
                     LocationId = locationId,
                     LocationName = locationName
-                }, "application/json"));
+                }, "application/json"), operation);
         }
 
         public RestResponse<JToken> Release(string orderRef)
         {
-            var idempotencyKey = Guid.NewGuid().ToString();
+            var operation = JsonConvert.SerializeObject(new object[] { "releases", orderRef });
+            var idempotencyKey = _idempotencyKeys.GetOrAdd(operation, _ => Guid.NewGuid().ToString());
             return Execute<JToken>(() => new RestRequest("/esp/releases", Method.Post)
                 .AddJsonBody(new ReleaseRequest
                 {
                     OrderRef = orderRef,
                     IdempotencyKey = idempotencyKey
-                }, "application/json"));
+                }, "application/json"), operation);
         }
 
         public RestResponse<RefundResponse> Refund(string orderRef)
         {
-            var idempotencyKey = Guid.NewGuid().ToString();
+            var operation = JsonConvert.SerializeObject(new object[] { "refund", orderRef });
+            var idempotencyKey = _idempotencyKeys.GetOrAdd(operation, _ => Guid.NewGuid().ToString());
             return Execute<RefundResponse>(() => new RestRequest("/esp/refund", Method.Post)
                 .AddJsonBody(new RefundRequest
                 {
                     OrderRef = orderRef,
                     IdempotencyKey = idempotencyKey
-                }, "application/json"));
+                }, "application/json"), operation);
         }
 
-        private RestResponse<T> Execute<T>(Func<RestRequest> createRequest)
+        private RestResponse<T> Execute<T>(Func<RestRequest> createRequest, string operation = null)
         {
             try
             {
@@ -220,6 +227,13 @@ namespace Clients.Certificates.Clients
                 using (var restClient = GetClient())
                 {
                     var response = restClient.Execute<T>(request, _logger);
+                    // Any reply settles the operation, so its key is dropped; without one (a
+                    // timeout) the key stays for the retry.
+                    if (operation != null && response.StatusCode != 0)
+                    {
+                        _idempotencyKeys.TryRemove(operation, out _);
+                    }
+
                     // A 401 evicts the cached token so the next call fetches a fresh one; this
                     // call is not retried.
                     if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
