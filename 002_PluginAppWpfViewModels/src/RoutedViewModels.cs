@@ -9,109 +9,60 @@ namespace Plugin.App.Wpf.ViewModels
     // The screens the start screen routes to. Their views are beyond the shipped code: each view
     // model holds only what it is handed.
 
-    public class LoyaltyViewModel : ReactiveObject, IRoutableViewModel
+    public abstract class RoutedViewModel : ReactiveObject, IRoutableViewModel
+    {
+        protected RoutedViewModel(string urlPathSegment, IScreen screen, IOperationService operationService, IOrder order,
+            IViewManager viewManager = null, Action<Exception> onError = null)
+        {
+            UrlPathSegment = urlPathSegment;
+            HostScreen = screen;
+            OperationService = operationService;
+            Order = order;
+            ViewManager = viewManager;
+            OnError = onError;
+        }
+
+        public string UrlPathSegment { get; }
+        public IScreen HostScreen { get; }
+        public IOperationService OperationService { get; }
+        public IOrder Order { get; }
+        public IViewManager ViewManager { get; }
+        public Action<Exception> OnError { get; }
+    }
+
+    public class LoyaltyViewModel : RoutedViewModel
     {
         public LoyaltyViewModel(IScreen screen, IViewManager viewManager, IOperationService operationService, IOrder order)
-        {
-            HostScreen = screen;
-            ViewManager = viewManager;
-            OperationService = operationService;
-            Order = order;
-        }
-
-        public string UrlPathSegment => "LoyaltyView";
-        public IScreen HostScreen { get; }
-        public IViewManager ViewManager { get; }
-        public IOperationService OperationService { get; }
-        public IOrder Order { get; }
+            : base("LoyaltyView", screen, operationService, order, viewManager) { }
     }
 
-    public class GuestCheckinViewModel : ReactiveObject, IRoutableViewModel
+    public class GuestCheckinViewModel : RoutedViewModel
     {
         public GuestCheckinViewModel(IScreen screen, IViewManager viewManager, IOperationService operationService, IOrder order, Action<Exception> onError)
-        {
-            HostScreen = screen;
-            ViewManager = viewManager;
-            OperationService = operationService;
-            Order = order;
-            OnError = onError;
-        }
-
-        public string UrlPathSegment => "GuestCheckinView";
-        public IScreen HostScreen { get; }
-        public IViewManager ViewManager { get; }
-        public IOperationService OperationService { get; }
-        public IOrder Order { get; }
-        public Action<Exception> OnError { get; }
+            : base("GuestCheckinView", screen, operationService, order, viewManager, onError) { }
     }
 
-    public class RegistrationDialogViewModel : ReactiveObject, IRoutableViewModel
+    public class RegistrationDialogViewModel : RoutedViewModel
     {
         public RegistrationDialogViewModel(IScreen screen, IViewManager viewManager, IOperationService operationService, IOrder order, Action<Exception> onError)
-        {
-            HostScreen = screen;
-            ViewManager = viewManager;
-            OperationService = operationService;
-            Order = order;
-            OnError = onError;
-        }
-
-        public string UrlPathSegment => "RegistrationDialogView";
-        public IScreen HostScreen { get; }
-        public IViewManager ViewManager { get; }
-        public IOperationService OperationService { get; }
-        public IOrder Order { get; }
-        public Action<Exception> OnError { get; }
+            : base("RegistrationDialogView", screen, operationService, order, viewManager, onError) { }
     }
 
-    public class NewCardDialogViewModel : ReactiveObject, IRoutableViewModel
+    public class NewCardDialogViewModel : RoutedViewModel
     {
         public NewCardDialogViewModel(IScreen screen, IViewManager viewManager, IOperationService operationService, IOrder order, Action<Exception> onError)
-        {
-            HostScreen = screen;
-            ViewManager = viewManager;
-            OperationService = operationService;
-            Order = order;
-            OnError = onError;
-        }
-
-        public string UrlPathSegment => "NewCardDialogView";
-        public IScreen HostScreen { get; }
-        public IViewManager ViewManager { get; }
-        public IOperationService OperationService { get; }
-        public IOrder Order { get; }
-        public Action<Exception> OnError { get; }
+            : base("NewCardDialogView", screen, operationService, order, viewManager, onError) { }
     }
 
-    public class AnonymousPromocodeViewModel : ReactiveObject, IRoutableViewModel
+    public class AnonymousPromocodeViewModel : RoutedViewModel
     {
         public AnonymousPromocodeViewModel(IScreen screen, IViewManager viewManager, IOperationService operationService, IOrder order)
-        {
-            HostScreen = screen;
-            ViewManager = viewManager;
-            OperationService = operationService;
-            Order = order;
-        }
-
-        public string UrlPathSegment => "AnonymousPromocodeView";
-        public IScreen HostScreen { get; }
-        public IViewManager ViewManager { get; }
-        public IOperationService OperationService { get; }
-        public IOrder Order { get; }
+            : base("AnonymousPromocodeView", screen, operationService, order, viewManager) { }
     }
 
-    public class CertificateViewModel : ReactiveObject, IRoutableViewModel
+    public class CertificateViewModel : RoutedViewModel
     {
         public CertificateViewModel(IScreen screen, IOperationService operationService, IOrder order)
-        {
-            HostScreen = screen;
-            OperationService = operationService;
-            Order = order;
-        }
-
-        public string UrlPathSegment => "CertificateView";
-        public IScreen HostScreen { get; }
-        public IOperationService OperationService { get; }
-        public IOrder Order { get; }
+            : base("CertificateView", screen, operationService, order) { }
     }
 }
