@@ -3,8 +3,8 @@ using Newtonsoft.Json;
 namespace Clients.Certificates.Models
 {
     /// <summary>
-    /// Base for hold, capture and release; OrderRef ties them together. Every client call sends a
-    /// fresh Guid key.
+    /// Base for hold, capture and release; OrderRef ties them together. Each call sends a new Guid
+    /// key, except a retry after a lost reply, which sends the same one again.
     /// </summary>
     public class OrderRequest
     {
